@@ -11,12 +11,13 @@ using Xunit;
 // Sobe example/ como processo filho, como o OpenSimulator subiria a regiao.
 public class RegiaoTests
 {
-    private static Process Iniciar(string pasta, string extra = "")
+    private static Process Iniciar(string pasta, string extra = null)
     {
         ProcessStartInfo psi = new ProcessStartInfo("dotnet") { RedirectStandardInput = true };
         psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "example.dll"));
         psi.ArgumentList.Add("-inifile=" + Path.Combine(pasta, "OpenSim.ini"));
-        psi.ArgumentList.Add(extra);
+        if (extra != null)
+            psi.ArgumentList.Add(extra);
         return Process.Start(psi);
     }
 
