@@ -17,8 +17,8 @@ namespace LANRARIO.RegionCore
         private static readonly ILog m_log = LogManager.GetLogger(
             MethodBase.GetCurrentMethod().DeclaringType);
 
-        private readonly List<(System.Reflection.FieldInfo Campo, bool Valor)> m_campos =
-            new List<(System.Reflection.FieldInfo, bool)>();
+        private readonly List<(FieldInfo Campo, bool Valor)> m_campos =
+            new List<(FieldInfo, bool)>();
         private Scene m_scene;
         private object m_perms;
         private System.Threading.Timer m_vigia;
