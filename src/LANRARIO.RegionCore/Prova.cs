@@ -50,12 +50,12 @@ namespace LANRARIO.RegionCore
             if (string.IsNullOrEmpty(ini))
                 return;
 
-            string raiz = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(ini)), "ilha.json");
-            if (!File.Exists(raiz))
+            string arquivo = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(ini)), "ilha.json");
+            if (!File.Exists(arquivo))
                 return;
 
             using System.Text.Json.JsonDocument j = System.Text.Json.JsonDocument.Parse(
-                File.ReadAllText(raiz));
+                File.ReadAllText(arquivo));
             if (j.RootElement.TryGetProperty("id", out System.Text.Json.JsonElement ide))
                 m_id = ide.ToString();
             if (!j.RootElement.TryGetProperty("token", out System.Text.Json.JsonElement tok))
